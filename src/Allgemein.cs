@@ -9,6 +9,13 @@ namespace XML_Import
 {
     public static class Allgemein
     {
+        // --- Datenbanktypen
+        public enum Datenbanktypen
+        {
+            Access,
+            SQLServer
+        }
+
         public static clsData Data;
         public static string DatenbankArt = "";
         public static string AppFolder;

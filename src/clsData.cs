@@ -37,7 +37,7 @@ namespace XML_Import
 
         // --- Recordset
         public abstract DataTable GetRecordset(string SQLString);
-        public abstract bool Execute(string SQLString);
+        public abstract bool Execute(string SQLString, params object[] Werte);
         public abstract bool DeleteDataRows(string TableName, string WhereStr);
 
         // --- Datatable --> Feld

@@ -174,7 +174,7 @@ namespace XML_Import
 
             return Return;
         }
-        public override bool Execute(string SQLString)
+        public override bool Execute(string SQLString, params object[] Werte)
         {
             bool Return = false;
             try
@@ -183,6 +183,11 @@ namespace XML_Import
                 {
                     using (OleDbCommand Command = new OleDbCommand(SQLString, Cnx))
                     {
+                        // The values go in order as @p0, @p1, ...; null is sent as DBNull.
+                        for (int i = 0; i < Werte.Length; i++)
+                        {
+                            Command.Parameters.AddWithValue("@p" + i, Werte[i] ?? DBNull.Value);
+                        }
                         Command.ExecuteNonQuery();
                         Return = true;
                     }

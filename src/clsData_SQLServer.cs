@@ -238,7 +238,7 @@ namespace XML_Import
 
             return Return;
         }
-        public override bool Execute(string SQLString)
+        public override bool Execute(string SQLString, params object[] Werte)
         {
             bool Return = false;
             try
@@ -247,6 +247,11 @@ namespace XML_Import
                 {
                     using (SqlCommand Command = new SqlCommand(SQLString, Cnx))
                     {
+                        // The values go in order as @p0, @p1, ...; null is sent as DBNull.
+                        for (int i = 0; i < Werte.Length; i++)
+                        {
+                            Command.Parameters.AddWithValue("@p" + i, Werte[i] ?? DBNull.Value);
+                        }
                         Command.ExecuteNonQuery();
                         Return = true;
                     }
@@ -274,7 +279,7 @@ namespace XML_Import
         }
         public override string GetSqlDatumZeit(DateTime pDatum)
         {
-            return pDatum.ToString("'dd.MM.yyyy HH:mm:ss'");
+            return "'" + pDatum.ToString("dd.MM.yyyy HH:mm:ss").Replace('.', '/') + "'";
         }
         public override string GetSqlZeit(DateTime pDatum)
         {

@@ -1,0 +1,1 @@
+create table LastUpdates (Tabellenname nvarchar(255) primary key, Datum datetime);
