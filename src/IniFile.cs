@@ -26,17 +26,18 @@ namespace XML_Import
             foreach (string Zeile in File.ReadAllLines(Filename))
             {
                 string Line = Zeile.Trim();
+                int Pos = Line.IndexOf("=");
 
                 if (Line.StartsWith("[") && Line.EndsWith("]"))
                 {
                     AktSection = Line.Substring(1, Line.Length - 2).Trim();
                 }
-                else if (Line.IndexOf("=") > 0 && String.Equals(AktSection, Section, StringComparison.OrdinalIgnoreCase))
+                else if (Pos > 0 && String.Equals(AktSection, Section, StringComparison.OrdinalIgnoreCase))
                 {
                     // Section and key names are compared without regard to case, as in Windows.
-                    if (String.Equals(Line.Substring(0, Line.IndexOf("=")).Trim(), Key, StringComparison.OrdinalIgnoreCase))
+                    if (String.Equals(Line.Substring(0, Pos).Trim(), Key, StringComparison.OrdinalIgnoreCase))
                     {
-                        Result = Line.Substring(Line.IndexOf("=") + 1).Trim();
+                        Result = Line.Substring(Pos + 1).Trim();
                         break;
                     }
                 }
