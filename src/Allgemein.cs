@@ -233,7 +233,7 @@ namespace XML_Import
                     {
                         if (Time.Length == 3)
                         {
-                            if (Time[2].ToInt() >= 0 && Time[2].ToInt() <= 59)
+                            if (Time[2].IsNumeric() && Time[2].ToInt() >= 0 && Time[2].ToInt() <= 59)
                             {
                                 Result = true;
                             }

@@ -227,8 +227,7 @@ namespace XML_Import
             {
                 // WhereStr is appended directly, so it must be empty or start with a space and the
                 // where keyword; "delete *" is the Jet form of the statement.
-                Execute("delete * from " + TableName + WhereStr);
-                return true;
+                return Execute("delete * from " + TableName + WhereStr);
             }
             catch (Exception ex)
             {

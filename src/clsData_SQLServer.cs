@@ -293,8 +293,7 @@ namespace XML_Import
             {
                 // WhereStr is appended directly, so it must be empty or begin with a space and the
                 // where keyword.
-                Execute("delete " + TableName + WhereStr);
-                return true;
+                return Execute("delete " + TableName + WhereStr);
             }
             catch (Exception ex)
             {

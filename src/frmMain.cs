@@ -28,7 +28,7 @@ namespace XML_Import
                 foreach (DataTable Tabelle in XML.Tables)
                 {
                     // --- Tabelle leeren und neu füllen
-                    Data.DeleteDataRows(Tabelle.TableName, "");
+                    bool Geleert = Data.DeleteDataRows(Tabelle.TableName, "");
 
                     string Spalten = String.Join(", ", Tabelle.Columns.Cast<DataColumn>().Select(c => c.ColumnName));
                     string Werte = String.Join(", ", Tabelle.Columns.Cast<DataColumn>().Select(c => "@p" + c.Ordinal));
@@ -43,8 +43,8 @@ namespace XML_Import
                         }
                     }
 
-                    // --- LastUpdates nur, wenn alle Datensätze eingelesen wurden
-                    if (Anzahl == Tabelle.Rows.Count)
+                    // --- LastUpdates nur, wenn die Tabelle geleert und alle Datensätze eingelesen wurden
+                    if (Geleert && Anzahl == Tabelle.Rows.Count)
                     {
                         Data.SetLastUpdate(Tabelle.TableName);
                     }
