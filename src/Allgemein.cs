@@ -222,7 +222,7 @@ namespace XML_Import
 
             // The colon must not be the first character. Two parts give hours and minutes, and
             // three parts add seconds.
-            if (str.IndexOf(":") > 0 == true)
+            if (str.IndexOf(":") > 0)
             {
                 var Time = str.Split(':');
                 if (Time.Length == 2 || Time.Length == 3)
@@ -317,17 +317,17 @@ namespace XML_Import
             String Result = "";
 
             // Text that is blank after trimming becomes NULL. MaxLength 0 means no limit.
-            if (str.ToString().Trim() != "")
+            if (str.Trim() != "")
             {
                 if (MaxLength > 0)
                 {
                     // Truncation happens before quotes are doubled, so with MaxLength 3, "O'Neil"
                     // becomes 'O''N'.
-                    Result = "'" + str.ToString().Trim().Left(MaxLength).Replace("'", "''") + "'";
+                    Result = "'" + str.Trim().Left(MaxLength).Replace("'", "''") + "'";
                 }
                 else
                 {
-                    Result = "'" + str.ToString().Trim().Replace("'", "''") + "'";
+                    Result = "'" + str.Trim().Replace("'", "''") + "'";
                 }
             }
             else
@@ -447,8 +447,7 @@ namespace XML_Import
         public static char Chr(byte src)
         {
             Encoding latin1 = Encoding.GetEncoding("iso-8859-1");
-            var convertedchar = latin1.GetChars(new byte[] { src });
-            return convertedchar[0];
+            return latin1.GetChars(new byte[] { src })[0];
         }
 
     }

@@ -91,10 +91,10 @@ namespace XML_Import
             string wert = "null";
             // Empty or whitespace-only input becomes the unquoted SQL keyword null rather than an
             // empty string literal.
-            if (Field.ToString().Trim() != "")
+            if (Field.Trim() != "")
             {
                 // Trims the value and doubles embedded quotes, e.g. O'Neil becomes 'O''Neil'.
-                wert = "'" + Field.ToString().Trim().Replace("'", "''") + "'";
+                wert = "'" + Field.Trim().Replace("'", "''") + "'";
             }
             return wert;
         }
@@ -134,7 +134,7 @@ namespace XML_Import
             {
                 // The name is quoted for the DataTable filter expression with quotes doubled; only
                 // the first matching row is used.
-                foreach (DataRow tmp_row in LastUpdates.Select("Tabellenname='" + TableName.ToString().Replace("'", "''") + "'"))
+                foreach (DataRow tmp_row in LastUpdates.Select("Tabellenname='" + TableName.Replace("'", "''") + "'"))
                 {
                     tmp_date = (DateTime)tmp_row["Datum"];
                     break;
