@@ -419,11 +419,11 @@ namespace XML_Import
             Log.Close();
         }
 
-        public static void WriteError(String Ex)
+        public static void WriteError(String Meldung)
         {
             StreamWriter Log = new StreamWriter("Errorlog.txt", true);
             Log.WriteLine(String.Format("### {0} ###", DateTime.Now.ToString()));
-            Log.WriteLine(String.Format("Fehler: {0}", Ex.ToString()));
+            Log.WriteLine(String.Format("Fehler: {0}", Meldung));
             Log.Close();
         }
 
